@@ -58,6 +58,7 @@ namespace SqlServerStandIn
                 while (true)
                 {
                     TcpClient client = listener.AcceptTcpClient();
+                    client.NoDelay = true;
                     new Thread(() => Serve(client)) { IsBackground = true }.Start();
                 }
             }) { IsBackground = true }.Start();
