@@ -22,6 +22,8 @@ namespace SqlServerStandIn
         // Chinese_PRC_CI_AS: VarChar values then arrive in code page 936
         static readonly byte[] Collation = { 0x04, 0x08, 0xD0, 0x00, 0x00 };
         static readonly Encoding Gbk;
+        // sp_pkeys: the primary key columns of @table_name
+        const string PrimaryKeys = "SELECT name AS COLUMN_NAME FROM pragma_table_info(@table_name) WHERE pk > 0 ORDER BY pk";
         readonly SqliteConnection db = new SqliteConnection("Data Source=:memory:");
 
         static StandInServer()
@@ -292,15 +294,15 @@ namespace SqlServerStandIn
             Func<string, string> text = name => named(name) == null ? null : (string)named(name).Value;
             if (procedure.Equals("sp_pkeys", StringComparison.OrdinalIgnoreCase))
             {
-                using (SqliteDataReader reader = Command("SELECT name AS COLUMN_NAME FROM pragma_table_info(@table_name) WHERE pk > 0 ORDER BY pk", parameters).ExecuteReader())
+                using (SqliteDataReader reader = Command(PrimaryKeys, parameters).ExecuteReader())
                     ResultSet(w, reader);
                 return;
             }
             Match call = Regex.Match(procedure, @"^proc_(\w+)_(Insert|Update|Delete|Select|GetRecordByPage)$", RegexOptions.IgnoreCase);
-            if (!call.Success || Key(call.Groups[1].Value) == null)
+            string key = call.Success ? Key(call.Groups[1].Value) : null;
+            if (key == null)
                 throw new NotSupportedException("Could not find stored procedure '" + procedure + "'.");
             string table = "[" + call.Groups[1].Value + "]";
-            string key = Key(call.Groups[1].Value);
             List<Parameter> inputs = parameters.Where(p => !p.Output).ToList();
             switch (call.Groups[2].Value.ToLowerInvariant())
             {
@@ -351,8 +353,7 @@ namespace SqlServerStandIn
         /// <summary>the primary key column of a table, null when there is no such table</summary>
         string Key(string table)
         {
-            return (string)Command("SELECT name FROM pragma_table_info(@table_name) WHERE pk > 0 ORDER BY pk",
-                new List<Parameter> { new Parameter { Name = "@table_name", Value = table } }).ExecuteScalar();
+            return (string)Command(PrimaryKeys, new List<Parameter> { new Parameter { Name = "@table_name", Value = table } }).ExecuteScalar();
         }
 
         SqliteCommand Command(string sql, List<Parameter> parameters)
