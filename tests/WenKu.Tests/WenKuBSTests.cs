@@ -148,6 +148,7 @@ namespace WenKu.Tests
         [InlineData(SearchType.NotEqual, "WName", "报告.pdf", new[] { 0, 1 })]
         [InlineData(SearchType.In, "WID", "{0},{2}", new[] { 0, 2 })]
         [InlineData(SearchType.NotIn, "WID", "{0},{2}", new[] { 1 })]
+        [InlineData(SearchType.In, "WName", "文档一.pdf,报告.pdf", new[] { 0, 2 })]
         [InlineData(SearchType.Larger, "WID", "{1}", new[] { 2 })]
         [InlineData(SearchType.LargerOrEqual, "WID", "{1}", new[] { 1, 2 })]
         [InlineData(SearchType.Smaller, "WID", "{1}", new[] { 0 })]

@@ -477,7 +477,7 @@ namespace WenKu.DAL
 
                             case SearchType.In:
                                 relationStr = "in";
-                                contentStr = "(" + searchData.FieldValue + ") ";
+                                contentStr = "('" + quotedValue.Replace(",", "','") + "') ";
                                 break;
 
                             case SearchType.Larger:
@@ -496,7 +496,7 @@ namespace WenKu.DAL
 
                             case SearchType.NotIn:
                                 relationStr = "Not In";
-                                contentStr = "(" + searchData.FieldValue + ") ";
+                                contentStr = "('" + quotedValue.Replace(",", "','") + "') ";
                                 break;
 
                             case SearchType.NotLike:

@@ -49,7 +49,7 @@ namespace WenKu.DAL
         }
 
         /// <summary>
-        /// the value; for In and NotIn the list inside the brackets, such as "1,2,3"
+        /// the value; for In and NotIn the values split by ",", such as "1,2,3", each quoted as a text
         /// </summary>
         public string FieldValue
         {
