@@ -275,8 +275,17 @@ namespace SqlServerStandIn
                 case 0x26: // int
                     r.ReadByte();
                     return r.ReadByte() == 0 ? null : (object)r.ReadInt32();
-                case 0xA7: // varchar
-                    r.ReadBytes(2 + 5);
+                case 0xA7: // varchar; varchar(max), of max length FFFF, comes in chunks up to a zero length
+                    int maxLength = r.ReadUInt16();
+                    r.ReadBytes(5);
+                    if (maxLength == 0xFFFF)
+                    {
+                        if (r.ReadUInt64() == ulong.MaxValue) return null;
+                        MemoryStream chunks = new MemoryStream();
+                        for (int chunk = r.ReadInt32(); chunk > 0; chunk = r.ReadInt32())
+                            chunks.Write(r.ReadBytes(chunk));
+                        return Gbk.GetString(chunks.ToArray());
+                    }
                     int length = r.ReadUInt16();
                     return length == 0xFFFF ? null : Gbk.GetString(r.ReadBytes(length));
                 case 0x63: // ntext

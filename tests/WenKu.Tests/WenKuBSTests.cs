@@ -113,6 +113,11 @@ namespace WenKu.Tests
 
             Assert.Equal(2, bs.DeleteWenKu(new List<SearchData> { new SearchData("WName", "报告", SearchType.Like) }));
             Assert.Equal(1, bs.DeleteWenKu("WID=" + ids[3]));
+            // several conditions, whose text is longer than 200 characters
+            WenKu_Data exam = Doc("2014年下半年全国计算机等级考试二级C语言程序设计真题及答案解析.doc");
+            Add(exam.WName);
+            Assert.Equal(1, bs.DeleteWenKu(new List<SearchData> { new SearchData("WName", exam.WName, SearchType.Equal),
+                new SearchData("WUploadPath", exam.WUploadPath, SearchType.Equal), new SearchData("WSavePath", exam.WSavePath, SearchType.Equal) }));
 
             Assert.Equal(new[] { ids[2] }, AllWIDs());
         }

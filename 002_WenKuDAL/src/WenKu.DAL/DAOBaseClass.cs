@@ -83,7 +83,7 @@ namespace WenKu.DAL
         protected int DeleteTableData(string deleteConditions)
         {
             SqlParameter[] parameters = new SqlParameter[]{
-                SqlHelper.MakeInParam("@deleteConditions", SqlDbType.VarChar, 200,deleteConditions)
+                SqlHelper.MakeInParam("@deleteConditions", SqlDbType.VarChar, -1,deleteConditions)
             };
             return SqlHelper.ExecuteNonQuery(CommandType.StoredProcedure, proc_Delete, parameters);
         }
@@ -334,7 +334,7 @@ namespace WenKu.DAL
         public SqlParameter[] GetSqlParameters(string searchCondotions, int topNum, string orderByDatas)
         {
             SqlParameter[] parameters = new SqlParameter[3]{
-                SqlHelper.MakeInParam("@searchCondotions", SqlDbType.VarChar, 500, searchCondotions),
+                SqlHelper.MakeInParam("@searchCondotions", SqlDbType.VarChar, -1, searchCondotions),
                 SqlHelper.MakeInParam("@topNum", SqlDbType.Int, 4, topNum==-1?100000:topNum),
                 SqlHelper.MakeInParam("@orderBys", SqlDbType.VarChar, 200, orderByDatas )
             };
@@ -358,7 +358,7 @@ namespace WenKu.DAL
 
                 new SqlParameter("@recordCount", SqlDbType.Int, 4),
 
-                new SqlParameter("@searchCondotions",SqlDbType.VarChar, 500),
+                new SqlParameter("@searchCondotions",SqlDbType.VarChar, -1),
 
                 new SqlParameter("@orderBys",SqlDbType.VarChar, 200)
             };

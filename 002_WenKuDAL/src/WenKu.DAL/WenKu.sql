@@ -29,17 +29,17 @@ AS
 GO
 
 CREATE PROCEDURE proc_WenKu_Delete
-    @deleteConditions varchar(200)
+    @deleteConditions varchar(max)
 AS
     EXEC ('DELETE FROM WenKu WHERE ' + @deleteConditions)
 GO
 
 CREATE PROCEDURE proc_WenKu_Select
-    @searchCondotions varchar(500),
+    @searchCondotions varchar(max),
     @topNum int,
     @orderBys varchar(200)
 AS
-    DECLARE @sql varchar(1000)
+    DECLARE @sql varchar(max)
     SET @sql = 'SELECT TOP ' + CAST(@topNum AS varchar(10)) + ' * FROM WenKu WHERE ' + @searchCondotions
     IF @orderBys <> '' SET @sql = @sql + ' ORDER BY ' + @orderBys
     EXEC (@sql)
@@ -50,11 +50,11 @@ CREATE PROCEDURE proc_WenKu_GetRecordByPage
     @pageIndex int,
     @pageCount int OUTPUT,
     @recordCount int OUTPUT,
-    @searchCondotions varchar(500) = '1>0',
+    @searchCondotions varchar(max) = '1>0',
     @orderBys varchar(200) = ''
 AS
     SET NOCOUNT ON
-    DECLARE @sql nvarchar(1000)
+    DECLARE @sql nvarchar(max)
     SET @sql = N'SELECT @count = COUNT(*) FROM WenKu WHERE ' + @searchCondotions
     EXEC sp_executesql @sql, N'@count int OUTPUT', @count = @recordCount OUTPUT
     SET @pageCount = CEILING(@recordCount * 1.0 / @pageSize)
