@@ -101,7 +101,7 @@ namespace WenKu.DAL
 
             SqlParameter[] parameters = new SqlParameter[properties.Length - 1];
 
-            int hasNoMarkI = 0;
+            int parameterIndex = 0;
             foreach (PropertyInfo pro in properties)
             {
                 // ignore the `indexID` field
@@ -115,8 +115,8 @@ namespace WenKu.DAL
 
                 object value = pro.GetValue(dto, null);
 
-                parameters[hasNoMarkI] = SqlHelper.MakeInParam("@" + pro.Name, sqltype, length, value);
-                hasNoMarkI++;
+                parameters[parameterIndex] = SqlHelper.MakeInParam("@" + pro.Name, sqltype, length, value);
+                parameterIndex++;
             }
 
             return SqlHelper.ExecuteNonQuery(CommandType.StoredProcedure, proc_Insert, parameters);
@@ -129,38 +129,38 @@ namespace WenKu.DAL
         protected int InsertTableData(DTOName dto, bool autoKey)
         {
             int id = 0;
-            Type thisType = dto.GetType();
+            Type t = dto.GetType();
 
-            PropertyInfo[] sets = thisType.GetProperties();
+            PropertyInfo[] properties = t.GetProperties();
 
-            SqlParameter[] parameters = new SqlParameter[sets.Length];
+            SqlParameter[] parameters = new SqlParameter[properties.Length];
 
-            int hasNoMarkI = 0;
+            int parameterIndex = 0;
             
-            int mark = 0;
-            foreach (PropertyInfo s in sets)
+            int keyParameterIndex = 0;
+            foreach (PropertyInfo pro in properties)
             {
-                if (autoKey && s.Name == IndexKey)
+                if (autoKey && pro.Name == IndexKey)
                 {
-                    parameters[hasNoMarkI] = SqlHelper.MakeOutParam("@" + s.Name, SqlDbType.Int, 4);
+                    parameters[parameterIndex] = SqlHelper.MakeOutParam("@" + pro.Name, SqlDbType.Int, 4);
 
-                    mark = hasNoMarkI;
+                    keyParameterIndex = parameterIndex;
 
-                    hasNoMarkI++;
+                    parameterIndex++;
 
                     continue;
                 }
 
-                FieldInfo fi = thisType.GetField(s.Name + "_Length");
+                FieldInfo fi = t.GetField(pro.Name + "_Length");
                 object len = fi.GetValue(dto);
                 int length = int.Parse(len.ToString());
 
-                SqlDbType sqltype = FormatToSqlType(Type.GetTypeCode(s.PropertyType), length);
+                SqlDbType sqltype = FormatToSqlType(Type.GetTypeCode(pro.PropertyType), length);
 
-                object value = s.GetValue(dto, null);
+                object value = pro.GetValue(dto, null);
 
-                parameters[hasNoMarkI] = SqlHelper.MakeInParam("@" + s.Name, sqltype, length, value);
-                hasNoMarkI++;
+                parameters[parameterIndex] = SqlHelper.MakeInParam("@" + pro.Name, sqltype, length, value);
+                parameterIndex++;
 
             }
 
@@ -168,7 +168,7 @@ namespace WenKu.DAL
 
             if (autoKey)
             {
-                id = Convert.ToInt32(parameters[mark].Value);
+                id = Convert.ToInt32(parameters[keyParameterIndex].Value);
             }
 
             return id;
@@ -188,7 +188,7 @@ namespace WenKu.DAL
 
             SqlParameter[] parameters = new SqlParameter[properties.Length];
 
-            int hasNoMarkI = 0;
+            int parameterIndex = 0;
             foreach (PropertyInfo pro in properties)
             {
                 FieldInfo fi = t.GetField(pro.Name + "_Length");
@@ -199,8 +199,8 @@ namespace WenKu.DAL
 
                 object value = pro.GetValue(dto, null);
 
-                parameters[hasNoMarkI] = SqlHelper.MakeInParam("@" + pro.Name, sqltype, length, value);
-                hasNoMarkI++;
+                parameters[parameterIndex] = SqlHelper.MakeInParam("@" + pro.Name, sqltype, length, value);
+                parameterIndex++;
             }
 
             return SqlHelper.ExecuteNonQuery(CommandType.StoredProcedure, proc_Update, parameters);
