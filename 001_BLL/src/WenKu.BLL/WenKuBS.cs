@@ -182,8 +182,6 @@ namespace WenKu.BLL
         /// <returns>获取的查询结果</returns>
         public DataSet ListDataByPage(int pageSize, int pageIndex, out int pageCount, out int recordCount)
         {
-            DataSet ds;
-
             SqlParameter[] parameters = new SqlParameter[]{    
                     new SqlParameter("@pageSize",SqlDbType.Int, 4),
                     new SqlParameter("@pageIndex", SqlDbType.Int, 4),
@@ -195,7 +193,7 @@ namespace WenKu.BLL
             parameters[2].Direction = ParameterDirection.Output;
             parameters[3].Direction = ParameterDirection.Output;
 
-            ds = SqlHelper.ExecuteDataset(CommandType.StoredProcedure, "proc_WenKu_GetRecordByPage", parameters);
+            DataSet ds = SqlHelper.ExecuteDataset(CommandType.StoredProcedure, "proc_WenKu_GetRecordByPage", parameters);
             pageCount = Convert.ToInt32(parameters[2].Value);
             recordCount = Convert.ToInt32(parameters[3].Value);
 

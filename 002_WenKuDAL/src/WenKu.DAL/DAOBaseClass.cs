@@ -108,8 +108,7 @@ namespace WenKu.DAL
                 if (pro.Name == IndexKey) continue;
 
                 FieldInfo fi = t.GetField(pro.Name + "_Length");
-                object len = fi.GetValue(dto);
-                int length = int.Parse(len.ToString());
+                int length = Convert.ToInt32(fi.GetValue(dto));
 
                 SqlDbType sqltype = FormatToSqlType(Type.GetTypeCode(pro.PropertyType), length);
 
@@ -128,7 +127,6 @@ namespace WenKu.DAL
         /// <param name="autoKey">if this value is true , then use auto increment to create the id number </param>
         protected int InsertTableData(DTOName dto, bool autoKey)
         {
-            int id = 0;
             Type t = dto.GetType();
 
             PropertyInfo[] properties = t.GetProperties();
@@ -152,8 +150,7 @@ namespace WenKu.DAL
                 }
 
                 FieldInfo fi = t.GetField(pro.Name + "_Length");
-                object len = fi.GetValue(dto);
-                int length = int.Parse(len.ToString());
+                int length = Convert.ToInt32(fi.GetValue(dto));
 
                 SqlDbType sqltype = FormatToSqlType(Type.GetTypeCode(pro.PropertyType), length);
 
@@ -164,7 +161,7 @@ namespace WenKu.DAL
 
             }
 
-            id = SqlHelper.ExecuteNonQuery(CommandType.StoredProcedure, proc_Insert, parameters);
+            int id = SqlHelper.ExecuteNonQuery(CommandType.StoredProcedure, proc_Insert, parameters);
 
             if (autoKey)
             {
@@ -192,8 +189,7 @@ namespace WenKu.DAL
             foreach (PropertyInfo pro in properties)
             {
                 FieldInfo fi = t.GetField(pro.Name + "_Length");
-                object len = fi.GetValue(dto);
-                int length = int.Parse(len.ToString());
+                int length = Convert.ToInt32(fi.GetValue(dto));
 
                 SqlDbType sqltype = FormatToSqlType(Type.GetTypeCode(pro.PropertyType), length);
 
@@ -263,11 +259,7 @@ namespace WenKu.DAL
         /// <returns>a SqlDataReader</returns>
         protected SqlDataReader SelectTableDataOfDataReader( string searchCondotions, int topNum , string orderBys )
         {
-            SqlDataReader sqlReader = null;
-
-            sqlReader = SqlHelper.ExecuteReader(CommandType.StoredProcedure, proc_Select, GetSqlParameters(searchCondotions, topNum, orderBys));
-
-            return sqlReader;
+            return SqlHelper.ExecuteReader(CommandType.StoredProcedure, proc_Select, GetSqlParameters(searchCondotions, topNum, orderBys));
         }
 
 
@@ -284,11 +276,7 @@ namespace WenKu.DAL
         /// </param>
         protected DataSet SelectTableDataOfDataSet(string searchCondotions, int topNum, string orderByDatas)
         {
-            DataSet ds = new DataSet();
-
-            ds = SqlHelper.ExecuteDataset(CommandType.StoredProcedure, proc_Select, GetSqlParameters(searchCondotions, topNum, orderByDatas));
-
-            return ds;
+            return SqlHelper.ExecuteDataset(CommandType.StoredProcedure, proc_Select, GetSqlParameters(searchCondotions, topNum, orderByDatas));
         }
 
         /// <summary>
@@ -347,8 +335,6 @@ namespace WenKu.DAL
         /// </summary>
         protected DataSet SelectTableDataOfDataSetByPage(int pageSize, int pageIndex, out int pageCount, out int recordCount, List<SearchData> searchCondotions, List<OrderByData> orderByDatas)
         {
-            DataSet ds = new DataSet();
-
             SqlParameter[] parameters = new SqlParameter[]{
                 new SqlParameter("@pageSize", SqlDbType.Int, 4),
 
@@ -370,10 +356,10 @@ namespace WenKu.DAL
             parameters[4].Value = GetWhereListByCondition(searchCondotions);
             parameters[5].Value = GetOrderBys(orderByDatas);
 
-            ds = SqlHelper.ExecuteDataset(CommandType.StoredProcedure, proc_GetList, parameters);
+            DataSet ds = SqlHelper.ExecuteDataset(CommandType.StoredProcedure, proc_GetList, parameters);
 
-            pageCount = Convert.ToInt32((parameters[2]).Value);
-            recordCount = Convert.ToInt32((parameters[3]).Value);
+            pageCount = Convert.ToInt32(parameters[2].Value);
+            recordCount = Convert.ToInt32(parameters[3].Value);
 
             return ds;
         }
@@ -432,9 +418,7 @@ namespace WenKu.DAL
                 SqlHelper.MakeInParam("@table_name",SqlDbType.VarChar,20,tableName)
             };
 
-                DataSet ds = new DataSet();
-
-                ds = SqlHelper.ExecuteDataset(CommandType.StoredProcedure, "sp_pkeys", parameters);
+                DataSet ds = SqlHelper.ExecuteDataset(CommandType.StoredProcedure, "sp_pkeys", parameters);
 
                 return ds.Tables[0].Rows[0]["COLUMN_NAME"].ToString();
             }
