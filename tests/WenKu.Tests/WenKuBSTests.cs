@@ -26,7 +26,7 @@ namespace WenKu.Tests
     }
 
     /// <summary>
-    /// each job of WenKuBS, on an emptied WenKu table
+    /// each public call of WenKuBS, on an emptied WenKu table
     /// </summary>
     [Collection("SqlServer")]
     public class WenKuBSTests
